@@ -483,6 +483,10 @@ namespace DISNet
                     // range throw OverflowException.
                     objs[i] = Convert.ChangeType(args[i].obj.ToDouble(), param.ParameterType);
                 }
+                else if (_intRef.Contains(param.ParameterType))
+                {
+                    objs[i] = Convert.ChangeType(args[i].obj.ToDouble(), param.ParameterType.GetElementType());
+                }
                 else if (param.ParameterType == typeof(String))
                 {
                     var text = ((TDouble)args[i].obj).Text;
