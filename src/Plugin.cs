@@ -11,6 +11,9 @@ namespace DISNet
     /// </summary>
     public class Plugin : IPluginHandleEvaluation
     {
+        /// <summary>
+        /// The function table that Initialize built.
+        /// </summary>
         public TermInfo[] TermsHandled
         {
             get
@@ -19,21 +22,33 @@ namespace DISNet
             }
         }
 
+        /// <summary>
+        /// Builds the function table.
+        /// </summary>
         public void Initialize()
         {
             Manager.Initialize();
         }
 
+        /// <summary>
+        /// Runs a routine that takes a worksheet function.
+        /// </summary>
         public Boolean ExpressionEvaluation(Term root, Term[][] args, ref Store context, ref Term[] result)
         {
             return Manager.ExpressionEvaluation(root, args, ref context, ref result);
         }
 
+        /// <summary>
+        /// Runs a plain routine on the evaluated arguments.
+        /// </summary>
         public Boolean NumericEvaluation(Term value, TNumber[] args, ref TNumber result)
         {
             return Manager.NumericEvaluation(value, args, ref result);
         }
 
+        /// <summary>
+        /// Nothing to release.
+        /// </summary>
         public void Dispose()
         {
         }

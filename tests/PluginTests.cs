@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 
-using DISNet;
 using SMath.Manager;
 using SMath.Math;
 using SMath.Math.Numeric;

@@ -47,6 +47,9 @@ namespace SMath.Math
     {
         private Term[] _terms;
 
+        /// <summary>
+        /// An entry of the given terms.
+        /// </summary>
         public static Entry Create(IEnumerable<Term> terms)
         {
             return new Entry { _terms = terms.ToArray() };
@@ -81,6 +84,9 @@ namespace SMath.Math
     /// </summary>
     public static class Expression
     {
+        /// <summary>
+        /// The value of the postfix terms, with the context's definitions.
+        /// </summary>
         public static TNumber Calculate(Term[] terms, Store context)
         {
             return Calculate(terms, context, new Dictionary<String, TNumber>());
