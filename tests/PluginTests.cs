@@ -69,7 +69,7 @@ namespace DISNet.Tests
                 Assert.Equal("0", Symbolic("surfcp", Call("g", "x", "y", "i"), 1, 1, 1, 2, 2, 1)[0].Text);
             });
 
-            Assert.Equal(new[] { "surfun 2 0.5 1 1", "1 2 3", "1.5 2 4", "surfcp 1 1 1 2 2 1", "3 5 7" }, trace.Skip(2).Take(5));
+            Assert.Equal(new[] { "disini", "graf 1 9 1 1 2 9 2 1", "surfun 2 0.5 1 1", "1 2 3", "1.5 2 4", "surfcp 1 1 1 2 2 1", "3 5 7", "disfin" }, trace);
         }
 
         [Fact]

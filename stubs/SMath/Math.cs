@@ -45,22 +45,14 @@ namespace SMath.Math
     /// </summary>
     public class Entry
     {
-        private Term[] _terms;
+        internal Term[] Terms { get; private set; }
 
         /// <summary>
         /// An entry of the given terms.
         /// </summary>
         public static Entry Create(IEnumerable<Term> terms)
         {
-            return new Entry { _terms = terms.ToArray() };
-        }
-
-        internal Term[] Terms
-        {
-            get
-            {
-                return _terms;
-            }
+            return new Entry { Terms = terms.ToArray() };
         }
     }
 
