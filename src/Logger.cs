@@ -36,14 +36,14 @@ namespace DISNet
         }
 
         /// <summary>
-        /// Takes the last word after the last dot on the first stack trace line, so "at
-        /// DISNet.Manager.GetTermInfo(MethodInfo m)" gives "m)". A null trace throws here and the
-        /// entry is silently dropped by the caller's catch.
+        /// Takes the last word after the last dot before the parameter list on the first stack trace
+        /// line, so "at DISNet.Manager.GetTermInfo(MethodInfo m)" gives "GetTermInfo". A null trace
+        /// throws here and the entry is silently dropped by the caller's catch.
         /// </summary>
         private static String ParseMethodName(String text)
         {
             string[] lines = text.Split(Environment.NewLine.ToCharArray());
-            string[] words = lines[0].Split(".".ToCharArray());
+            string[] words = lines[0].Split('(')[0].Split(".".ToCharArray());
             string[] subwords = words[words.Length - 1].Split(" ".ToCharArray());
             return subwords[subwords.Length - 1];
         }

@@ -32,6 +32,11 @@ namespace DISNet
         /// SurfcpCB, iopt.
         /// </summary>
         private static Term[] _args;
+        /// <summary>
+        /// The first error of a callback during the native call; it cannot cross the native frames,
+        /// so it is thrown again once the call returns.
+        /// </summary>
+        private static Exception _error;
 
         private static String _namespace = "dislin";
         /// <summary>
@@ -67,10 +72,18 @@ namespace DISNet
                 else list.Add(item);
             }
 
-            return (float)Expression
-                .Calculate(Computation
-                    .Preprocessing(Entry
-                        .Create(list), _context), _context).obj.ToDouble();
+            try
+            {
+                return (float)Expression
+                    .Calculate(Computation
+                        .Preprocessing(Entry
+                            .Create(list), _context), _context).obj.ToDouble();
+            }
+            catch (Exception ex)
+            {
+                _error = _error ?? ex;
+                return float.NaN;
+            }
         }
 
         /// <summary>
@@ -98,10 +111,18 @@ namespace DISNet
                 else list.Add(item);
             }
 
-            return (float)Expression
-                .Calculate(Computation
-                    .Preprocessing(Entry
-                        .Create(list), _context), _context).obj.ToDouble();
+            try
+            {
+                return (float)Expression
+                    .Calculate(Computation
+                        .Preprocessing(Entry
+                            .Create(list), _context), _context).obj.ToDouble();
+            }
+            catch (Exception ex)
+            {
+                _error = _error ?? ex;
+                return float.NaN;
+            }
         }
 
         private static void SetcbkCB(ref float x, ref float y)
@@ -170,7 +191,7 @@ namespace DISNet
 
             Type dislin = typeof(dislin);
 
-            Boolean res = true;
+            Boolean res = false;
 
             foreach (TermInfo h in TermsHandled)
             {
@@ -240,10 +261,14 @@ namespace DISNet
                         // Must be stored before the invoke, because the native routine calls back
                         // into SurfunCB/SurfcpCB during the call.
                         _context = context;
+                        _error = null;
 
                         var result_ = dislin.InvokeMember(name, BindingFlags.InvokeMethod
                                                               | BindingFlags.Static
                                                               | BindingFlags.Public, null, null, _params_);
+
+                        if (_error != null)
+                            throw _error;
 
                         // Worksheet functions must return a value, so void routines yield 0.
                         if (method_.ReturnType == typeof(void))
@@ -487,7 +512,7 @@ namespace DISNet
                 {
                     objs[i] = Convert.ChangeType(args[i].obj.ToDouble(), param.ParameterType.GetElementType());
                 }
-                else if (param.ParameterType == typeof(String))
+                else if (strings.Contains(param.ParameterType))
                 {
                     var text = ((TDouble)args[i].obj).Text;
                     // Worksheet string literals keep their quotes in Text, so the quotes are
@@ -497,7 +522,7 @@ namespace DISNet
                     // single-byte text the native routine reads.
                     text = System.Text.Encoding.Default.GetString(
                         System.Text.Encoding.UTF8.GetBytes(text));
-                    objs[i] = text;
+                    objs[i] = param.ParameterType == typeof(String) ? (object)text : new System.Text.StringBuilder(text);
                 }
                 else if (_intArray1.Contains(param.ParameterType))
                 {

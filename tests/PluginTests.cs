@@ -36,7 +36,7 @@ namespace DISNet.Tests
         public void Initialize_TableHoldsEachRoutineWithItsArgumentCount()
         {
             Assert.Equal(
-                "metafl 1, setfil 1, disini 1, disfin 1, graf 8, curve 3, crvmat 5, surfun 5, surfcp 7, setcbk 2, trmlen 1, getpag 2",
+                "metafl 1, setfil 1, disini 1, disfin 1, graf 8, curve 3, crvmat 5, surfun 5, surfcp 7, setcbk 2, trmlen 1, getpag 2, dwgtxt 2",
                 String.Join(", ", _plugin.TermsHandled.Select(t => t.Text.Replace("dislin.", "") + " " + t.ArgsCount)));
             TNumber result = null;
             Assert.False(_plugin.NumericEvaluation(new Term("trmlen", TermType.Function, 1), new[] { Text("a") }, ref result));
@@ -51,9 +51,10 @@ namespace DISNet.Tests
                 Assert.Equal(0, Numeric("curve", Matrix(1, 1, 2), Matrix(1, 3, 4), new TNumber(2)));
                 Assert.Equal(0, Numeric("crvmat", new TNumber[] { Matrix(2, 1, 2, 3, 4) }.Concat(Numbers(2, 2, 1, 1)).ToArray()));
                 Assert.Equal(0, Numeric("getpag", Numbers(0, 0)));
+                Assert.Equal(0, Numeric("dwgtxt", Text("name"), Text("abc")));
             });
 
-            Assert.Equal(new[] { "disini", "trmlen ab  ", "curve 2", "1 3", "2 4", "crvmat 2 2 1 1", "1 2", "3 4", "getpag 2970 2100", "disfin" }, trace);
+            Assert.Equal(new[] { "disini", "trmlen ab  ", "curve 2", "1 3", "2 4", "crvmat 2 2 1 1", "1 2", "3 4", "getpag 2970 2100", "dwgtxt name abc", "disfin" }, trace);
         }
 
         [Fact]
@@ -79,6 +80,7 @@ namespace DISNet.Tests
             Assert.True(_plugin.ExpressionEvaluation(Function("trmlen", 1), new[] { Postfix("\"a\"") }, ref _store, ref terms));
             Assert.Null(terms);
             Assert.False(_plugin.ExpressionEvaluation(new Term("dislin.trmlen", TermType.Operand, 1), new[] { Postfix("\"a\"") }, ref _store, ref terms));
+            Assert.False(_plugin.ExpressionEvaluation(new Term("trmlen", TermType.Function, 1), new[] { Postfix("\"a\"") }, ref _store, ref terms));
 
             TNumber number = null;
             Assert.True(_plugin.NumericEvaluation(Function("surfun", 5), Numbers(0, 1, 1, 1, 1), ref number));
@@ -89,9 +91,12 @@ namespace DISNet.Tests
         public void RefusedAndFailedCalls_AreLogged()
         {
             Term[] result = null;
-            Assert.True(_plugin.ExpressionEvaluation(Function("setcbk", 2), new[] { Postfix("x"), Postfix("\"user\"") }, ref _store, ref result));
+            Assert.False(_plugin.ExpressionEvaluation(Function("setcbk", 2), new[] { Postfix("x"), Postfix("\"user\"") }, ref _store, ref result));
             Assert.Null(result);
             Assert.Contains("dislin.setcbk(2) Not implemented", File.ReadAllText(_log));
+
+            Assert.False(_plugin.ExpressionEvaluation(Function("surfun", 5), new[] { Call("f", "x", "y") }.Concat(Numbers(1, 1, 1, 1).Select(n => n.ToTerms())).ToArray(), ref _store, ref result));
+            Assert.Contains("dislin.surfun(5) f(2) - this function is not defined", File.ReadAllText(_log));
 
             TNumber number = null;
             Assert.False(_plugin.NumericEvaluation(Function("curve", 3), new[] { new TNumber(1), Matrix(1, 1), new TNumber(1) }, ref number));

@@ -132,3 +132,9 @@ void getpag(int *nxpag, int *nypag)
     *nypag = 2100;
     trace("getpag %d %d", *nxpag, *nypag);
 }
+
+/* No dialog here: the answer is the default that cstr holds. */
+void dwgtxt(const char *clab, char *cstr)
+{
+    trace("dwgtxt %s %s", clab, cstr);
+}

@@ -83,4 +83,10 @@ public class dislin
     /// </summary>
     [DllImport("dislin")]
     public static extern void getpag(ref int nxpag, ref int nypag);
+
+    /// <summary>
+    /// Asks for a line of text under the label clab; cstr holds the default and takes the answer.
+    /// </summary>
+    [DllImport("dislin")]
+    public static extern void dwgtxt(String clab, System.Text.StringBuilder cstr);
 }
