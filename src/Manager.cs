@@ -167,8 +167,7 @@ namespace DISNet
             {
                 try
                 {
-                    TermInfo network = GetTermInfo(method);
-                    terms.Add(network);
+                    terms.Add(GetTermInfo(method));
                 }
                 catch (Exception ex)
                 {
