@@ -405,7 +405,7 @@ namespace DISNet
             var _intArray2 = _int.Select(t => t.MakeArrayType(2)).ToList();
             var _intArray3 = _int.Select(t => t.MakeArrayType(3)).ToList();
 
-            List<Type> num_types = new List<Type>() {
+            List<Type> callbacks = new List<Type>() {
                 typeof(SurfunCB),
                 typeof(SurfcpCB),
                 typeof(SetcbkCB),
@@ -445,7 +445,7 @@ namespace DISNet
                 {
                     args.Add(new ArgumentInfo(ArgumentSections.String));
                 }
-                else if (num_types.Contains(parameter.ParameterType))
+                else if (callbacks.Contains(parameter.ParameterType))
                 {
                     args.Add(new ArgumentInfo(ArgumentSections.Variable));
                     // Recorded once per delegate parameter, so a method with two callbacks appears
